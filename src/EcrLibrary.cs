@@ -1,0 +1,23 @@
+namespace EcrLibrary
+{
+    /// <summary>
+    /// Fields are in sequential layout in declaration order, so reordering them changes the layout
+    /// any native mapping relies on.
+    /// </summary>
+    public struct EcrPrintoutLine
+    {
+        public uint lineNumber;
+        public string text;
+        public pr_Size size;
+        public pr_Background background;
+        public pr_LineType lineType;
+        public pr_PictureType picType;
+        public pr_FontType fontType;
+    }
+
+    public struct EcrFiscalFormatLine 
+    {
+        public uint lineId;
+        public uint lineLen;
+    }
+}
