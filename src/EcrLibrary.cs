@@ -15,6 +15,19 @@ namespace EcrLibrary
         public pr_FontType fontType;
     }
 
+    [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential)]
+    public struct pr_Line
+    {
+        public uint lineNumber;
+        [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = 65)]
+        public byte[] text;
+        public pr_Size size;
+        public pr_Background background;
+        public pr_LineType lineType;
+        public pr_PictureType picType;
+        public pr_FontType fontType;
+    }
+
     public struct EcrFiscalFormatLine 
     {
         public uint lineId;

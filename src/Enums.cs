@@ -466,4 +466,80 @@ namespace EcrLibrary
         BG_NONE = 0,
         BG_NEGATIVE = 1
     }
+
+    public enum pr_Result
+    {
+        pr_ok = 0,
+        pr_error,
+        pr_noMoreLines
+    }
+
+    public enum pr_Size
+    {
+        SIZE_NORMAL = 0,
+        SIZE_SMALL,
+        SIZE_BIG
+    }
+
+    public enum pr_LineType
+    {
+        LINE_TEXT = 0,
+        LINE_PICTURE
+    }
+
+    public enum pr_PictureType
+    {
+        PIC_NONE = 0,
+        PIC_LOGO,
+        PIC_BARCODE,
+        PIC_QRCODE
+    }
+
+    public enum pr_FontType
+    {
+        FONT_NORMAL = 0,
+        FONT_BOLD
+    }
+
+    /// <summary>
+    /// Values run from 0 in declaration order and index the native phrase table.
+    /// </summary>
+    public enum pr_Dictionary
+    {
+        PHRASE_SALE = 0,
+        PHRASE_CASHBACK,
+        PHRASE_PREAUTH,
+        PHRASE_COMPLETION,
+        PHRASE_REFUND,
+        PHRASE_REVERSAL,
+        PHRASE_EVOUCHER,
+        PHRASE_TRANSACTION,
+        PHRASE_AMOUNT,
+        PHRASE_CARD,
+        PHRASE_NUMBER,
+        PHRASE_DATE,
+        PHRASE_AUTH_CODE,
+        PHRASE_TID,
+        PHRASE_MID,
+        PHRASE_SIGNATURE,
+        PHRASE_SIGNATURE_VERIFIED,
+        PHRASE_PIN_VERIFIED,
+        PHRASE_MERCHANT_COPY,
+        PHRASE_CUSTOMER_COPY,
+        PHRASE_ACCEPTED,
+        PHRASE_REFUSED,
+        PHRASE_TOTAL,
+        PHRASE_BATCH,
+        PHRASE_EXCHANGE_RATE,
+        PHRASE_MARKUP,
+        PHRASE_NONFISCAL
+    }
+
+    public enum pr_FiscalFormatId
+    {
+        FISCAL_AMOUNT = 0,
+        FISCAL_CARD,
+        FISCAL_NUMBER,
+        FISCAL_DATE
+    }
 }

@@ -1,0 +1,24 @@
+/* Stand-in for the native ECR integration library and the payment terminal behind it.
+ * It is not the real library: a plain in-process replacement, written from EcrLibrary's imports,
+ * that lets the wrapper's code run here (see README.md and ../shared/STAND-IN.md). The link is
+ * recorded, not opened; the "terminal" is a fixed configuration and a few tables in terminal.c. */
+#ifndef ECR_STUB_H
+#define ECR_STUB_H
+
+#include <stddef.h>
+#include <stdint.h>
+
+#define EXPORT __attribute__((visibility("default")))
+
+typedef int32_t bool32; /* C# bool marshals as a 4-byte int */
+
+enum { ECR_OK, ECR_FAIL, ECR_CANCEL, ECR_TIMEOUT, ECR_ARGUMENT_INVALID, ECR_DATA_MISSING,
+       ECR_UNINITIALIZED, ECR_UNSUPPORTED, ECR_LOGGING_FAIL, ECR_NO_TERMINAL_DATA };
+
+/* TLV store: values are kept with one extra 0 byte, so text values are C strings too. */
+typedef enum { TLV_OK, TLV_INVALID, TLV_MISSING, TLV_ALREADY_PRESENT, TLV_CORRUPTED,
+               TLV_BUFFER_OVERFLOW } tlv_result;
+typedef struct { unsigned tag; size_t len; unsigned char *val; } tlv_item;
+typedef struct { tlv_item *items; size_t n, cap; } tlv_store;
+
+#endif
