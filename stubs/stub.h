@@ -21,4 +21,14 @@ typedef enum { TLV_OK, TLV_INVALID, TLV_MISSING, TLV_ALREADY_PRESENT, TLV_CORRUP
 typedef struct { unsigned tag; size_t len; unsigned char *val; } tlv_item;
 typedef struct { tlv_item *items; size_t n, cap; } tlv_store;
 
+tlv_item *tlv_find(tlv_store *st, unsigned tag);
+tlv_result tlv_put(tlv_store *st, unsigned tag, const void *val, size_t len, int force);
+void tlv_clear(tlv_store *st);
+int tlv_next(const unsigned char *buf, size_t len, size_t *pos, unsigned *tag,
+             const unsigned char **val, size_t *vlen);
+size_t tlv_encode(unsigned tag, const unsigned char *val, size_t len, unsigned char *out);
+size_t tlv_size(tlv_store *st);
+tlv_result tlv_write(tlv_store *st, unsigned char *out, size_t *len);
+tlv_result tlv_parse(tlv_store *st, const unsigned char *buf, size_t len, int force);
+
 #endif
