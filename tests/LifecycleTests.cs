@@ -11,6 +11,8 @@ namespace EcrLibrary.Tests
             Assert.Contains("stand-in", EcrLib.getVersion());
             Assert.Equal(ecr_status.ECR_OK, EcrLib.initialize());
             EcrLib.cleanup();
+            Assert.Equal(ecr_status.ECR_UNINITIALIZED, EcrLib.setTcpIpLink("127.0.0.1", 3000, 1000));
+            Assert.Equal(ecr_status.ECR_UNINITIALIZED, EcrLib.startTransaction());
         }
     }
 }

@@ -1,0 +1,55 @@
+using System;
+using System.Text;
+using EcrLibrary;
+using Xunit;
+
+namespace EcrLibrary.Tests
+{
+    /// <summary>
+    /// Each test gets a new terminal context, linked to this machine, with requests handled as set.
+    /// </summary>
+    public abstract class TerminalTest : IDisposable
+    {
+        protected TerminalTest(ecr_HandlingTerminalRequestsMode mode = ecr_HandlingTerminalRequestsMode.REQUESTS_HANDLE_NONE)
+        {
+            Assert.Equal(ecr_status.ECR_OK, EcrLib.initialize());
+            Assert.Equal(ecr_status.ECR_OK, EcrLib.setTcpIpLink("127.0.0.1", 3000, 1000));
+            Assert.Equal(ecr_status.ECR_OK, EcrLib.setHandleTerminalRequests(mode));
+        }
+
+        public virtual void Dispose()
+        {
+            EcrLib.cleanup();
+        }
+
+        protected static string Read(Func<StringBuilder, ecr_status> reader)
+        {
+            var text = new StringBuilder(1024);
+            Assert.Equal(ecr_status.ECR_OK, reader(text));
+            return text.ToString();
+        }
+
+        protected static ecr_status Run(ecr_transactionType type, string amount = null)
+        {
+            Assert.Equal(ecr_status.ECR_OK, EcrLib.setTransactionType(type));
+            if (amount != null)
+                Assert.Equal(ecr_status.ECR_OK, EcrLib.setTransactionAmount(amount));
+            return EcrLib.startTransaction();
+        }
+
+        /// <summary>Runs an accepted transaction and returns its number.</summary>
+        protected static string Accepted(ecr_transactionType type, string amount = null)
+        {
+            Assert.Equal(ecr_status.ECR_OK, Run(type, amount));
+            Assert.Equal(ecr_transactionResult.RESULT_TRANS_ACCEPTED, Result());
+            return Read(EcrLib.readTransactionNumber);
+        }
+
+        protected static ecr_transactionResult Result()
+        {
+            ecr_transactionResult result;
+            Assert.Equal(ecr_status.ECR_OK, EcrLib.readTransactionResult(out result));
+            return result;
+        }
+    }
+}
