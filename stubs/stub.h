@@ -135,6 +135,8 @@ void set_status(ecr_ctx *ctx, int status);
 void cursor_clear(cursor *c);
 tlv_store *cursor_add(cursor *c);
 void today(char *date, char *time);
+void copy_store(tlv_store *dst, tlv_store *src);
+int read_bytes(const char *value, size_t vlen, unsigned char *out, size_t *len, int text);
 void format_amount(long long minor, char *out);
 
 /* Callbacks (callbacks.c): texts go out as code page 1250. A handler not registered is skipped:

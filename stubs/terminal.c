@@ -342,7 +342,7 @@ static booking *find_booking(ecr_ctx *ctx, const char *number)
   return NULL;
 }
 
-static void copy_store(tlv_store *dst, tlv_store *src)
+void copy_store(tlv_store *dst, tlv_store *src)
 {
   tlv_clear(dst);
   for (size_t i = 0; i < src->n; i++) tlv_put(dst, src->items[i].tag, src->items[i].val, src->items[i].len, 1);
@@ -767,7 +767,7 @@ static int read_bit(ecr_ctx *ctx, unsigned tag, unsigned bit, bool32 *out)
 }
 
 /* Copies a value into a caller's buffer of *len bytes (code page 1250 when text is 1). */
-static int read_bytes(const char *value, size_t vlen, unsigned char *out, size_t *len, int text)
+int read_bytes(const char *value, size_t vlen, unsigned char *out, size_t *len, int text)
 {
   char converted[1024];
   if (!value) return ECR_DATA_MISSING;

@@ -45,6 +45,28 @@ namespace EcrLibrary.Tests
             return Read(EcrLib.readTransactionNumber);
         }
 
+        static readonly Callbacks.SelectionRequest secondApplication = (string[] choices, uint n, out uint choice, string text) =>
+        {
+            choice = 1;
+            return true;
+        };
+
+        /// <summary>Runs an accepted transaction on the card's second application (signature).</summary>
+        protected static string OnSecondApplication(ecr_transactionType type, string amount)
+        {
+            Callbacks.cb_setSelectionRequest(secondApplication);
+            EcrLib.setHandleTerminalRequests(ecr_HandlingTerminalRequestsMode.REQUESTS_HANDLE_ALL);
+            try
+            {
+                return Accepted(type, amount);
+            }
+            finally
+            {
+                EcrLib.setHandleTerminalRequests(ecr_HandlingTerminalRequestsMode.REQUESTS_HANDLE_NONE);
+                Callbacks.cb_setSelectionRequest(null);
+            }
+        }
+
         protected static ecr_transactionResult Result()
         {
             ecr_transactionResult result;
