@@ -146,9 +146,9 @@ namespace EcrLibrary
 
             line = new EcrPrintoutLine();
             line.lineNumber = prLine.lineNumber;
-            // Code page 1250 decodes all 65 bytes, so unused bytes after the text end up in the
-            // string as well.
-            line.text = Encoding.GetEncoding(1250).GetString(prLine.text);
+            // Code page 1250 decodes the text up to its terminating zero.
+            int textLength = Array.IndexOf(prLine.text, (byte)0);
+            line.text = Encoding.GetEncoding(1250).GetString(prLine.text, 0, textLength < 0 ? prLine.text.Length : textLength);
             line.size = prLine.size;
             line.fontType = prLine.fontType;
             line.background = prLine.background;

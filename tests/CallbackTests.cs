@@ -107,13 +107,6 @@ namespace EcrLibrary.Tests
             return calls.Any(c => c.StartsWith(kind + ":"));
         }
 
-        static string Printed()
-        {
-            bool printed;
-            Assert.Equal(ecr_status.ECR_OK, EcrLib.readIfTerminalMadePrinout(out printed));
-            return printed ? "printed" : "not printed";
-        }
-
         [Fact]
         public void ASaleAsksTheCashierThroughEveryHandler()
         {
@@ -131,7 +124,7 @@ namespace EcrLibrary.Tests
             Assert.Contains(calls, c => c.StartsWith("comm:request 9C0130"));
             Assert.Equal("A0000000041010", Read(EcrLib.readTransactionAid));
             Assert.Equal("MASTERCARD", Read(EcrLib.readTransactionCardsetName));
-            Assert.Equal("printed", Printed());
+            Assert.True(Out<bool>(EcrLib.readIfTerminalMadePrinout));
 
             calls.Clear();
             appChoice = 0;
@@ -139,7 +132,7 @@ namespace EcrLibrary.Tests
             Accepted(TRANS_SALE, "700");
             Assert.Contains("pin:Wprowadź PIN i zatwierdź", calls);
             Assert.False(Called("signature"));
-            Assert.Equal("not printed", Printed());
+            Assert.False(Out<bool>(EcrLib.readIfTerminalMadePrinout));
         }
 
         [Fact]
@@ -155,10 +148,7 @@ namespace EcrLibrary.Tests
             Assert.Equal("990", Read(EcrLib.readTransactionAmount));
 
             string preauth = Accepted(TRANS_PREAUTH, "5000");
-            byte[] code = new byte[16];
-            uint len;
-            EcrLib.readTag(TlvTag.TAG_AUTHORIZATION_CODE, code, out len);
-            authAnswer = Encoding.ASCII.GetString(code, 0, (int)len);
+            authAnswer = Tag(TlvTag.TAG_AUTHORIZATION_CODE);
             EcrLib.setNumberOfTransactionToComplete(preauth);
             Accepted(TRANS_COMPLETION, "5000");
             Assert.True(Called("auth"));
@@ -179,6 +169,7 @@ namespace EcrLibrary.Tests
             Accepted(TRANS_SALE, "1250");
             Assert.True(filterDigitsOnly);
             byte[] mileage = new byte[16];
+            uint len;
             Assert.Equal(ecr_status.ECR_OK, EcrLib.readFleetCardData(TlvTag.TAG_FLEET_CARD_TAG_MILEAGE, mileage, out len));
             Assert.Equal("123456", Encoding.ASCII.GetString(mileage, 0, (int)len));
         }

@@ -9,14 +9,6 @@ namespace EcrLibrary.Tests
 {
     public class PaymentDataTests : TerminalTest
     {
-        static string Tag(TlvTag tag)
-        {
-            byte[] buffer = new byte[256];
-            uint len;
-            Assert.Equal(ecr_status.ECR_OK, EcrLib.readTag(tag, buffer, out len));
-            return Encoding.UTF8.GetString(buffer, 0, (int)len);
-        }
-
         [Fact]
         public void ACodePaymentKeepsItsCode()
         {
@@ -77,16 +69,13 @@ namespace EcrLibrary.Tests
             EcrLib.setCashierLanguage("pl");
             EcrLib.setCardholderLanguage("en");
             Accepted(TRANS_SALE, "1250");
-            bool multilanguage;
             Assert.Equal("pl", Read(EcrLib.readMerchantCopyLanguage));
             Assert.Equal("en", Read(EcrLib.readClientCopyLanguage));
-            Assert.Equal(ecr_status.ECR_OK, EcrLib.readIfMultilanguagePrintoutIsRequired(out multilanguage));
-            Assert.True(multilanguage);
+            Assert.True(Out<bool>(EcrLib.readIfMultilanguagePrintoutIsRequired));
             EcrLib.setCashierLanguage("pl");
             EcrLib.setCardholderLanguage("pl");
             Accepted(TRANS_SALE, "1250");
-            Assert.Equal(ecr_status.ECR_OK, EcrLib.readIfMultilanguagePrintoutIsRequired(out multilanguage));
-            Assert.False(multilanguage);
+            Assert.False(Out<bool>(EcrLib.readIfMultilanguagePrintoutIsRequired));
         }
 
         internal static byte[] SaleItem(string id, string productCode, string amount, string quantity)
@@ -109,13 +98,9 @@ namespace EcrLibrary.Tests
             Assert.Equal(ecr_status.ECR_OK, EcrLib.addFleetCardProductData(diesel, (uint)diesel.Length));
             Assert.Equal(ecr_status.ECR_OK, EcrLib.addFleetCardProductData(lpg, (uint)lpg.Length));
             Accepted(TRANS_SALE, "1250");
-            bool fleet, signature, withoutAmount;
-            Assert.Equal(ecr_status.ECR_OK, EcrLib.readIfIsFleetCardIndicator(out fleet));
-            Assert.Equal(ecr_status.ECR_OK, EcrLib.readIfIsFleetCardSignature(out signature));
-            Assert.Equal(ecr_status.ECR_OK, EcrLib.readIfIsFleetCardWithoutAmountOnCustomerCopy(out withoutAmount));
-            Assert.True(fleet);
-            Assert.False(signature);
-            Assert.False(withoutAmount);
+            Assert.True(Out<bool>(EcrLib.readIfIsFleetCardIndicator));
+            Assert.False(Out<bool>(EcrLib.readIfIsFleetCardSignature));
+            Assert.False(Out<bool>(EcrLib.readIfIsFleetCardWithoutAmountOnCustomerCopy));
             byte[] data = new byte[64];
             uint len;
             Assert.Equal(ecr_status.ECR_OK, EcrLib.readFleetCardData(TlvTag.TAG_FLEET_CARD_TAG_VEHICLE_NR, data, out len));

@@ -32,7 +32,7 @@ namespace EcrLibrary.Tests
             EcrLib.setTransactionAmount("100");
             Assert.Equal(ecr_status.ECR_FAIL, EcrLib.startTransaction());
             ecr_transactionResult result;
-            EcrLib.readTransactionResult(out result);
+            Assert.Equal(ecr_status.ECR_OK, EcrLib.readTransactionResult(out result));
             Assert.Equal(ecr_transactionResult.RESULT_NO_CONNECTION, result);
         }
 
@@ -61,9 +61,7 @@ namespace EcrLibrary.Tests
             string number = Accepted(TRANS_SALE, "1250");
             string date = Read(EcrLib.readTransactionDate);
 
-            ecr_transactionType type;
-            Assert.Equal(ecr_status.ECR_OK, EcrLib.readTransactionType(out type));
-            Assert.Equal(TRANS_SALE, type);
+            Assert.Equal(TRANS_SALE, Out<ecr_transactionType>(EcrLib.readTransactionType));
             Assert.Equal(DateTime.Now.ToString("yyyy-MM-dd"), date);
             Assert.Matches(@"^\d\d:\d\d:\d\d$", Read(EcrLib.readTransactionTime));
             Assert.Equal("1250", Read(EcrLib.readTransactionAmount));
@@ -74,9 +72,7 @@ namespace EcrLibrary.Tests
             Assert.Equal("Dziękujemy", Read(EcrLib.readAdditionalPrintoutData));
             Assert.Equal("PLN", Read(EcrLib.readTransactionCurrencyLabel));
             Assert.Equal("2", Read(EcrLib.readCurrencyExponent));
-            Int16 code;
-            Assert.Equal(ecr_status.ECR_OK, EcrLib.readTransactionCurrencyCode(out code));
-            Assert.Equal(985, code);
+            Assert.Equal(985, Out<Int16>(EcrLib.readTransactionCurrencyCode));
             Assert.Equal("VISA", Read(EcrLib.readTransactionCardsetName));
             Assert.Equal("A0000000031010", Read(EcrLib.readTransactionAid));
             Assert.Matches("^[0-9A-F]{16}$", Read(EcrLib.readTransactionCryptogram));
@@ -84,38 +80,20 @@ namespace EcrLibrary.Tests
             Assert.Equal("0000000000", Read(EcrLib.readTransactionTvr));
             Assert.Equal("E800", Read(EcrLib.readTransactionTsi));
             Assert.Equal((100000 - 1250).ToString(), Read(EcrLib.readAosa));
-            CardReaderType reader;
-            AuthorizationType authType;
-            AuthorizationMethod method;
-            EmvCryptogramType cryptogramType;
-            bool printed;
-            Assert.Equal(ecr_status.ECR_OK, EcrLib.readUsedCardReaderType(out reader));
-            Assert.Equal(ecr_status.ECR_OK, EcrLib.readAuthorizationType(out authType));
-            Assert.Equal(ecr_status.ECR_OK, EcrLib.readAuthorizationMethod(out method));
-            Assert.Equal(ecr_status.ECR_OK, EcrLib.readEmvCryptogramType(out cryptogramType));
-            Assert.Equal(ecr_status.ECR_OK, EcrLib.readIfTerminalMadePrinout(out printed));
-            Assert.Equal(CardReaderType.READER_ICC, reader);
-            Assert.Equal(AuthorizationType.AUTH_ONLINE, authType);
-            Assert.Equal(AuthorizationMethod.AUTH_METHOD_PIN, method);
-            Assert.Equal(EmvCryptogramType.CRYPT_TC, cryptogramType);
-            Assert.False(printed);
-            uint returnCode;
-            Assert.Equal(ecr_status.ECR_OK, EcrLib.getLastReturnCode(out returnCode));
-            Assert.Equal((uint)ecr_status.ECR_OK, returnCode);
+            Assert.Equal(CardReaderType.READER_ICC, Out<CardReaderType>(EcrLib.readUsedCardReaderType));
+            Assert.Equal(AuthorizationType.AUTH_ONLINE, Out<AuthorizationType>(EcrLib.readAuthorizationType));
+            Assert.Equal(AuthorizationMethod.AUTH_METHOD_PIN, Out<AuthorizationMethod>(EcrLib.readAuthorizationMethod));
+            Assert.Equal(EmvCryptogramType.CRYPT_TC, Out<EmvCryptogramType>(EcrLib.readEmvCryptogramType));
+            Assert.False(Out<bool>(EcrLib.readIfTerminalMadePrinout));
+            Assert.Equal((uint)ecr_status.ECR_OK, Out<uint>(EcrLib.getLastReturnCode));
             Assert.Equal(ecr_status.ECR_DATA_MISSING, EcrLib.readTransactionCashback(new StringBuilder(16)));
-            byte[] title = new byte[64];
-            uint len;
-            Assert.Equal(ecr_status.ECR_OK, EcrLib.readTag(TlvTag.TAG_TRANSACTION_TITLE, title, out len));
-            Assert.Equal("Zamówienie 12", Encoding.UTF8.GetString(title, 0, (int)len));
-            byte[] authCode = new byte[16];
-            Assert.Equal(ecr_status.ECR_OK, EcrLib.readTag(TlvTag.TAG_AUTHORIZATION_CODE, authCode, out len));
-            string firstAuthCode = Encoding.ASCII.GetString(authCode, 0, (int)len);
+            Assert.Equal("Zamówienie 12", Tag(TlvTag.TAG_TRANSACTION_TITLE));
+            string firstAuthCode = Tag(TlvTag.TAG_AUTHORIZATION_CODE);
             string firstCryptogram = Read(EcrLib.readTransactionCryptogram);
 
             string next = Accepted(TRANS_SALE, "700");
             Assert.Equal(int.Parse(number) + 1, int.Parse(next));
-            Assert.Equal(ecr_status.ECR_OK, EcrLib.readTag(TlvTag.TAG_AUTHORIZATION_CODE, authCode, out len));
-            Assert.NotEqual(firstAuthCode, Encoding.ASCII.GetString(authCode, 0, (int)len));
+            Assert.NotEqual(firstAuthCode, Tag(TlvTag.TAG_AUTHORIZATION_CODE));
             Assert.NotEqual(firstCryptogram, Read(EcrLib.readTransactionCryptogram));
             Assert.Equal(ecr_status.ECR_DATA_MISSING, EcrLib.readTransactionVariableSymbol(new StringBuilder(16)));
 
@@ -144,29 +122,19 @@ namespace EcrLibrary.Tests
             string sale = Accepted(TRANS_SALE, "1250");
             Accepted(TRANS_REFUND, "300");
             string preauth = Accepted(TRANS_PREAUTH, "5000");
-            byte[] code = new byte[16];
-            uint len;
-            EcrLib.readTag(TlvTag.TAG_AUTHORIZATION_CODE, code, out len);
-
             EcrLib.setNumberOfTransactionToComplete(preauth);
-            EcrLib.setRelatedAuthorizationCode(Encoding.ASCII.GetString(code, 0, (int)len));
+            EcrLib.setRelatedAuthorizationCode(Tag(TlvTag.TAG_AUTHORIZATION_CODE));
             Accepted(TRANS_COMPLETION, "4800");
-            ecr_transactionType original;
-            Assert.Equal(ecr_status.ECR_OK, EcrLib.readOriginalTransactionType(out original));
-            Assert.Equal(TRANS_PREAUTH, original);
+            Assert.Equal(TRANS_PREAUTH, Out<ecr_transactionType>(EcrLib.readOriginalTransactionType));
             EcrLib.setNumberOfTransactionToComplete(preauth);
             Assert.Equal(ecr_status.ECR_OK, Run(TRANS_COMPLETION, "100"));
             Assert.Equal(ecr_transactionResult.RESULT_TRANS_REFUSED, Result());
 
             EcrLib.setNumberOfTransactionToReverse(sale);
             Accepted(TRANS_REVERSAL);
-            bool reversal, manual;
-            Assert.Equal(ecr_status.ECR_OK, EcrLib.readIfTransactionWasReversal(out reversal));
-            Assert.Equal(ecr_status.ECR_OK, EcrLib.readIfReversalWasManual(out manual));
-            Assert.True(reversal);
-            Assert.True(manual);
-            Assert.Equal(ecr_status.ECR_OK, EcrLib.readOriginalTransactionType(out original));
-            Assert.Equal(TRANS_SALE, original);
+            Assert.True(Out<bool>(EcrLib.readIfTransactionWasReversal));
+            Assert.True(Out<bool>(EcrLib.readIfReversalWasManual));
+            Assert.Equal(TRANS_SALE, Out<ecr_transactionType>(EcrLib.readOriginalTransactionType));
             Assert.Equal("1250", Read(EcrLib.readTransactionAmount));
             EcrLib.setNumberOfTransactionToReverse(sale);
             Assert.Equal(ecr_status.ECR_OK, Run(TRANS_REVERSAL));

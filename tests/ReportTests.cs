@@ -15,14 +15,6 @@ namespace EcrLibrary.Tests
             Accepted(TRANS_REFUND, "200");
         }
 
-        static string Tag(TlvTag tag)
-        {
-            byte[] buffer = new byte[256];
-            uint len;
-            Assert.Equal(ecr_status.ECR_OK, EcrLib.readTag(tag, buffer, out len));
-            return Encoding.UTF8.GetString(buffer, 0, (int)len);
-        }
-
         static string Entry(uint id)
         {
             string name;
@@ -70,12 +62,8 @@ namespace EcrLibrary.Tests
             Accepted(TRANS_SALE, "1000");
             EcrLib.setMulticurrencyReport(true);
             Assert.Equal(ecr_status.ECR_OK, EcrLib.generateReport());
-            bool multi;
-            uint currencies;
-            Assert.Equal(ecr_status.ECR_OK, EcrLib.readIfReportIsMulticurrency(out multi));
-            Assert.Equal(ecr_status.ECR_OK, EcrLib.readReportCurrencyNumber(out currencies));
-            Assert.True(multi);
-            Assert.Equal(2u, currencies);
+            Assert.True(Out<bool>(EcrLib.readIfReportIsMulticurrency));
+            Assert.Equal(2u, Out<uint>(EcrLib.readReportCurrencyNumber));
             Assert.Equal(ecr_status.ECR_OK, EcrLib.readMulticurrencyReportCurrency(1, out name));
             Assert.Equal("EUR", name);
             Assert.Equal(ecr_status.ECR_OK, EcrLib.ecr_readMulticurrencyReportEntry(1, 0, out name, out count, out sum));
@@ -95,9 +83,7 @@ namespace EcrLibrary.Tests
         {
             string preauth = Accepted(TRANS_PREAUTH, "5000");
             Assert.Equal(ecr_status.ECR_OK, Run(TRANS_RECONCILE));
-            ecr_batchStatus status;
-            Assert.Equal(ecr_status.ECR_OK, EcrLib.readBatchStatus(out status));
-            Assert.Equal(ecr_batchStatus.BATCH_SUCCESS_INCOMPLETED_PREAUTH, status);
+            Assert.Equal(ecr_batchStatus.BATCH_SUCCESS_INCOMPLETED_PREAUTH, Out<ecr_batchStatus>(EcrLib.readBatchStatus));
             Assert.Equal(ecr_status.ECR_OK, EcrLib.getBatchSummary());
             Assert.Equal("1", Tag(TlvTag.TAG_BATCH_NUMBER));
             Assert.Equal(4u, Count());
@@ -114,8 +100,7 @@ namespace EcrLibrary.Tests
             EcrLib.setNumberOfTransactionToComplete(preauth);
             Accepted(TRANS_COMPLETION, "5000");
             Assert.Equal(ecr_status.ECR_OK, Run(TRANS_RECONCILE));
-            Assert.Equal(ecr_status.ECR_OK, EcrLib.readBatchStatus(out status));
-            Assert.Equal(ecr_batchStatus.BATCH_SUCCESS, status);
+            Assert.Equal(ecr_batchStatus.BATCH_SUCCESS, Out<ecr_batchStatus>(EcrLib.readBatchStatus));
             Assert.Equal(ecr_status.ECR_OK, EcrLib.getBatchSummary());
             Assert.Equal("2", Tag(TlvTag.TAG_BATCH_NUMBER));
             Assert.Equal(1u, Count());

@@ -29,6 +29,23 @@ namespace EcrLibrary.Tests
             return text.ToString();
         }
 
+        protected delegate ecr_status OutReader<T>(out T value);
+
+        protected static T Out<T>(OutReader<T> reader)
+        {
+            T value;
+            Assert.Equal(ecr_status.ECR_OK, reader(out value));
+            return value;
+        }
+
+        protected static string Tag(TlvTag tag)
+        {
+            byte[] buffer = new byte[256];
+            uint len;
+            Assert.Equal(ecr_status.ECR_OK, EcrLib.readTag(tag, buffer, out len));
+            return Encoding.UTF8.GetString(buffer, 0, (int)len);
+        }
+
         protected static ecr_status Run(ecr_transactionType type, string amount = null)
         {
             Assert.Equal(ecr_status.ECR_OK, EcrLib.setTransactionType(type));
