@@ -1008,9 +1008,8 @@ namespace EcrLibrary
       // the native call.
       responseSize = (UInt32)response.Length;
       UIntPtr tmpresponseSize = (UIntPtr)response.Length;
-      // The length sent is request.Length, not requestSize, so the whole array is transmitted
-      // whatever requestSize says.
-      ecr_status result = ecr_cmdExchange(ecrCtx, request, (UIntPtr)request.Length, response, ref tmpresponseSize);
+      // Only the first requestSize bytes of the array are sent.
+      ecr_status result = ecr_cmdExchange(ecrCtx, request, (UIntPtr)requestSize, response, ref tmpresponseSize);
       responseSize = (UInt32)tmpresponseSize;
       return result;
     }

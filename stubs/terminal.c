@@ -964,3 +964,131 @@ EXPORT int ecr_readFleetCardProductName(ecr_ctx *ctx, const char *productId, cha
   }
   return ECR_DATA_MISSING;
 }
+
+/*** Terminal information and status, raw exchange, screen and updater extensions, standby ***/
+
+EXPORT int ecr_readTerminalInformationData(ecr_ctx *ctx)
+{
+  if (!ctx) return ECR_UNINITIALIZED;
+  if (!ctx->link) return ECR_FAIL;
+  tlv_clear(&ctx->data);
+  put_s(&ctx->data, TAG_TID, TID);
+  put_s(&ctx->data, TAG_MID, MID);
+  put_s(&ctx->data, TAG_TERMINAL_ADDRESS_1, terminalAddress[0]);
+  put_s(&ctx->data, TAG_TERMINAL_ADDRESS_2, terminalAddress[1]);
+  put_s(&ctx->data, TAG_TERMINAL_ADDRESS_3, terminalAddress[2]);
+  put_u(&ctx->data, TAG_TERMINAL_CURRENCY, 985);
+  put_s(&ctx->data, TAG_CURRENCY_EXPONENT, "2");
+  return ECR_OK;
+}
+
+EXPORT int ecr_readTerminalId(ecr_ctx *ctx, unsigned char *tid, size_t *len)
+{
+  return ctx ? read_bytes(get_s(&ctx->data, TAG_TID), 0, tid, len, 1) : ECR_UNINITIALIZED;
+}
+
+EXPORT int ecr_readMerchantId(ecr_ctx *ctx, unsigned char *mid, size_t *len)
+{
+  return ctx ? read_bytes(get_s(&ctx->data, TAG_MID), 0, mid, len, 1) : ECR_UNINITIALIZED;
+}
+
+EXPORT int ecr_readTerminalAddress(ecr_ctx *ctx, unsigned char *line1, size_t *len1, unsigned char *line2,
+                                   size_t *len2, unsigned char *line3, size_t *len3)
+{
+  if (!ctx) return ECR_UNINITIALIZED;
+  int r = read_bytes(get_s(&ctx->data, TAG_TERMINAL_ADDRESS_1), 0, line1, len1, 1);
+  if (r == ECR_OK) r = read_bytes(get_s(&ctx->data, TAG_TERMINAL_ADDRESS_2), 0, line2, len2, 1);
+  if (r == ECR_OK) r = read_bytes(get_s(&ctx->data, TAG_TERMINAL_ADDRESS_3), 0, line3, len3, 1);
+  return r;
+}
+
+EXPORT int ecr_getTerminalStatus(ecr_ctx *ctx)
+{
+  if (!ctx) return ECR_UNINITIALIZED;
+  if (!ctx->link) return ECR_FAIL;
+  ctx->known = ctx->status;
+  return ECR_OK;
+}
+
+EXPORT int ecr_readTerminalStatus(ecr_ctx *ctx, int32_t *status)
+{
+  if (!ctx) return ECR_UNINITIALIZED;
+  *status = ctx->known;
+  return ECR_OK;
+}
+
+/* No threads: the change is the one the last run left since the status was last told. */
+EXPORT int ecr_waitForStatusChange(ecr_ctx *ctx)
+{
+  if (!ctx) return ECR_UNINITIALIZED;
+  if (!ctx->link) return ECR_FAIL;
+  if (ctx->status == ctx->known) return ECR_TIMEOUT;
+  ctx->known = ctx->status;
+  return ECR_OK;
+}
+
+/* The request bytes are TLV, run like a request; the answer is the read-back data as TLV. */
+EXPORT int ecr_cmdExchange(ecr_ctx *ctx, const unsigned char *request, size_t requestSize,
+                           unsigned char *response, size_t *responseSize)
+{
+  tlv_store parsed = {0};
+  if (!ctx) return ECR_UNINITIALIZED;
+  if (tlv_parse(&parsed, request, requestSize, 1) != TLV_OK) {
+    tlv_clear(&parsed);
+    return ECR_ARGUMENT_INVALID;
+  }
+  tlv_clear(&ctx->req);
+  ctx->req = parsed;
+  int r = run(ctx);
+  ctx->lastReturnCode = (uint32_t)r;
+  if (tlv_write(&ctx->data, response, responseSize) != TLV_OK) return ECR_ARGUMENT_INVALID;
+  return r;
+}
+
+EXPORT int ecr_guiExtensionGetInput(ecr_ctx *ctx, int type, int maskingMode, int textIndex, uint32_t minimumLength,
+                                    uint32_t maximumLength, uint32_t timeout, const char *preEntered, char *input)
+{
+  if (!ctx) return ECR_UNINITIALIZED;
+  if (!ctx->link) return ECR_FAIL;
+  size_t len = preEntered ? strlen(preEntered) : 0;
+  if (!input || len < minimumLength || len > maximumLength) return ECR_ARGUMENT_INVALID;
+  strcpy(input, preEntered ? preEntered : "");
+  return ECR_OK;
+}
+
+EXPORT int ecr_guiExtensionSetOutput(ecr_ctx *ctx, int messageIndex, int messageType, uint32_t timeout, int messageMode)
+{
+  static const char *messages[] = { "Nieprawidłowy kod", "Kod poprawny" };
+  if (!ctx) return ECR_UNINITIALIZED;
+  if (!ctx->link) return ECR_FAIL;
+  if (messageIndex < 0 || messageIndex > 1) return ECR_ARGUMENT_INVALID;
+  log_line(cb.devLog, "Ekran: %s (%s, %u ms)", messages[messageIndex], messageType == 1 ? "akceptacja" : "odmowa", timeout);
+  return ECR_OK;
+}
+
+static int version(ecr_ctx *ctx, const char *text, char *out, uint32_t size)
+{
+  if (!ctx) return ECR_UNINITIALIZED;
+  if (!ctx->link) return ECR_FAIL;
+  if (!out || strlen(text) >= size) return ECR_ARGUMENT_INVALID;
+  strcpy(out, text);
+  return ECR_OK;
+}
+
+EXPORT int ecr_updaterExtensionGetApplicationsVersions(ecr_ctx *ctx, char *versions, uint32_t size)
+{
+  return version(ctx, "PAYMENT 3.12.0;EMV 2.4.1;CTLS 1.9.7", versions, size);
+}
+
+EXPORT int ecr_updaterExtensionGetOSVersion(ecr_ctx *ctx, char *out, uint32_t size)
+{
+  return version(ctx, "TERMINAL OS 9.1.4", out, size);
+}
+
+EXPORT int ecr_setStandby(ecr_ctx *ctx, const char *timeout)
+{
+  if (!ctx) return ECR_UNINITIALIZED;
+  if (!is_digits(timeout)) return ECR_ARGUMENT_INVALID;
+  log_line(cb.devLog, "Standby after %s s", timeout);
+  return ECR_OK;
+}

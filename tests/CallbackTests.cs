@@ -202,8 +202,13 @@ namespace EcrLibrary.Tests
             cardAnswer = false;
             Assert.Equal(ecr_status.ECR_CANCEL, Run(TRANS_SALE, "1250"));
             Assert.Equal(ecr_transactionResult.RESULT_TRANS_INTERRUPTED_BY_USER, Result());
+            Assert.Equal(ecr_status.ECR_OK, EcrLib.waitForStatusChange());
+            Assert.Equal(ecr_terminalStatus.STATUS_WAITING_FOR_USER_ACTION, Out<ecr_terminalStatus>(EcrLib.readTerminalStatus));
+            Assert.Equal(ecr_status.ECR_TIMEOUT, EcrLib.waitForStatusChange());
             cardAnswer = true;
             Assert.Equal(ecr_status.ECR_OK, EcrLib.continueTransaction());
+            Assert.Equal(ecr_status.ECR_OK, EcrLib.getTerminalStatus());
+            Assert.Equal(ecr_terminalStatus.STATUS_READY_FOR_NEW_TRAN, Out<ecr_terminalStatus>(EcrLib.readTerminalStatus));
             Assert.Equal(ecr_transactionResult.RESULT_TRANS_ACCEPTED, Result());
             Assert.Equal("1250", Read(EcrLib.readTransactionAmount));
 
