@@ -55,8 +55,12 @@ static int start(ecr_ctx *ctx, cursor *c)
   return ECR_OK;
 }
 
-static int finish(ecr_ctx *ctx, cursor *c)
+/* Writes the total (in PLN) and consumes the request. */
+static int finish(ecr_ctx *ctx, cursor *c, unsigned count, long long sum)
 {
+  put_u(&c->total, TAG_BATCH_TRANSACTION_COUNT, count);
+  put_i(&c->total, TAG_TOTAL_AMOUNT_SUM, sum);
+  put_u(&c->total, TAG_TRANSACTION_CURRENCY, 985);
   tlv_clear(&ctx->data);
   tlv_clear(&ctx->req);
   return (int)(ctx->lastReturnCode = ECR_OK);
@@ -172,11 +176,8 @@ EXPORT int ecr_generateReport(ecr_ctx *ctx)
     sum += b->termAmount;
     count++;
   }
-  put_u(&c->total, TAG_BATCH_TRANSACTION_COUNT, count);
-  put_i(&c->total, TAG_TOTAL_AMOUNT_SUM, sum);
-  put_u(&c->total, TAG_TRANSACTION_CURRENCY, 985);
   if (flags & REPORT_FLAG_RESET) empty_batch(ctx);
-  return finish(ctx, c);
+  return finish(ctx, c, count, sum);
 }
 
 EXPORT int ecr_getReportCardsetSummary(ecr_ctx *ctx) { return next_row(ctx, ctx ? &ctx->report : NULL); }
@@ -264,10 +265,7 @@ EXPORT int ecr_generateDccAnalysis(ecr_ctx *ctx)
     sum += b->termAmount;
     count++;
   }
-  put_u(&c->total, TAG_BATCH_TRANSACTION_COUNT, count);
-  put_i(&c->total, TAG_TOTAL_AMOUNT_SUM, sum);
-  put_u(&c->total, TAG_TRANSACTION_CURRENCY, 985);
-  return finish(ctx, c);
+  return finish(ctx, c, count, sum);
 }
 
 EXPORT int ecr_getTransactionDccAnalysisCurrencySummary(ecr_ctx *ctx) { return next_row(ctx, ctx ? &ctx->dcc : NULL); }
@@ -288,10 +286,7 @@ EXPORT int ecr_generateTransactionAnalysis(ecr_ctx *ctx)
     sum += ctx->batch[i].termAmount;
     count++;
   }
-  put_u(&c->total, TAG_BATCH_TRANSACTION_COUNT, count);
-  put_i(&c->total, TAG_TOTAL_AMOUNT_SUM, sum);
-  put_u(&c->total, TAG_TRANSACTION_CURRENCY, 985);
-  return finish(ctx, c);
+  return finish(ctx, c, count, sum);
 }
 
 EXPORT int ecr_getTransactionAnalysisDetails(ecr_ctx *ctx) { return next_row(ctx, ctx ? &ctx->analysis : NULL); }
