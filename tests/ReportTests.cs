@@ -71,6 +71,12 @@ namespace EcrLibrary.Tests
             Assert.Equal(ecr_status.ECR_OK, EcrLib.ecr_readMulticurrencyReportEntry(0, 1, out name, out count, out sum));
             Assert.Equal("MASTERCARD 1 300", name + " " + count + " " + sum);
 
+            EcrLib.setMulticurrencyReport(true);
+            EcrLib.setCurrencyId(978);
+            Assert.Equal(ecr_status.ECR_OK, EcrLib.generateReport());
+            Assert.Equal("VISA 1 1000", Entry(0));
+            Assert.Equal(1u, Out<uint>(EcrLib.readReportCurrencyNumber));
+
             EcrLib.setResetReport(true);
             Assert.Equal(ecr_status.ECR_OK, EcrLib.generateReport());
             Assert.Equal("Raport zerujący", Read(EcrLib.readReportTitle));
