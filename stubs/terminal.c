@@ -228,7 +228,20 @@ static int set_flag(ecr_ctx *ctx, unsigned flag, bool32 on)
   return set_number(ctx, TAG_TRANSACTION_REPORT_FLAGS, on ? flags | flag : flags & ~flag);
 }
 
-/* Appends TLV bytes to a list tag of the request, wrapped in item (0: as they are). */
+/* Appends bytes to the value of a list tag, wrapped in item (0: as they are). */
+static void append(tlv_store *st, unsigned list, unsigned item, const unsigned char *value, size_t len)
+{
+  tlv_item *it = tlv_find(st, list);
+  size_t old = it ? it->len : 0, add = item ? tlv_encode(item, NULL, len, NULL) : len;
+  unsigned char *joined = malloc(old + add);
+  if (old) memcpy(joined, it->val, old);
+  if (item) tlv_encode(item, value, len, joined + old);
+  else memcpy(joined + old, value, len);
+  tlv_put(st, list, joined, old + add, 1);
+  free(joined);
+}
+
+/* Appends TLV bytes to a list tag of the request. */
 static int add_to_list(ecr_ctx *ctx, unsigned list, unsigned item, const unsigned char *value, uint32_t len)
 {
   size_t pos = 0, vlen;
@@ -238,14 +251,7 @@ static int add_to_list(ecr_ctx *ctx, unsigned list, unsigned item, const unsigne
   if (!value || !len) return ECR_ARGUMENT_INVALID;
   while (pos < len)
     if (!tlv_next(value, len, &pos, &tag, &v, &vlen)) return ECR_ARGUMENT_INVALID;
-  tlv_item *it = tlv_find(&ctx->req, list);
-  size_t old = it ? it->len : 0, add = item ? tlv_encode(item, NULL, len, NULL) : len;
-  unsigned char *joined = malloc(old + add);
-  if (old) memcpy(joined, it->val, old);
-  if (item) tlv_encode(item, value, len, joined + old);
-  else memcpy(joined + old, value, len);
-  tlv_put(&ctx->req, list, joined, old + add, 1);
-  free(joined);
+  append(&ctx->req, list, item, value, len);
   return ECR_OK;
 }
 
@@ -391,18 +397,19 @@ static void put_dcc(tlv_store *d, const currency *cur, unsigned long long amount
 static void put_fleet(tlv_store *d, tlv_item *list, const application *a, const char *mileage)
 {
   tlv_store data = {0}, item = {0}, out = {0};
-  size_t pos = 0, vlen, len = 0;
+  size_t pos = 0, vlen;
   unsigned tag;
   const unsigned char *val;
-  unsigned char *joined = NULL;
   put_u(&data, TAG_FLEET_FLAGS, 1 | (a->cvm == 2 ? 2 : 0));
   put_s(&data, TAG_FLEET_VEHICLE_NR, "0042");
   put_s(&data, TAG_FLEET_DRIVER_NR, "0007");
   if (*mileage) put_s(&data, TAG_FLEET_MILEAGE, mileage);
   put_store(d, TAG_CONSTRUCTED_OUT_FLEET_DATA, &data);
+  tlv_put(d, TAG_CONSTRUCTED_FLEET_LIST, "", 0, 1);
   while (tlv_next(list->val, list->len, &pos, &tag, &val, &vlen)) {
-    const char *code = (tlv_parse(&item, val, vlen, 1), get_s(&item, TAG_FLEET_ITEM_PRODUCT_CODE));
-    const char *name = NULL;
+    const char *code, *name = NULL;
+    tlv_parse(&item, val, vlen, 1);
+    code = get_s(&item, TAG_FLEET_ITEM_PRODUCT_CODE);
     for (size_t i = 0; code && i < sizeof fleetProducts / sizeof *fleetProducts; i++)
       if (!strcmp(fleetProducts[i][0], code)) name = fleetProducts[i][1];
     put_u(&out, TAG_FLEET_FLAGS, name != NULL);
@@ -410,14 +417,11 @@ static void put_fleet(tlv_store *d, tlv_item *list, const application *a, const 
     size_t size = tlv_size(&out);
     unsigned char *bytes = malloc(size);
     tlv_write(&out, bytes, &size);
-    joined = realloc(joined, len + tlv_encode(TAG_CONSTRUCTED_FLEET_ITEM, NULL, size, NULL));
-    len += tlv_encode(TAG_CONSTRUCTED_FLEET_ITEM, bytes, size, joined + len);
+    append(d, TAG_CONSTRUCTED_FLEET_LIST, TAG_CONSTRUCTED_FLEET_ITEM, bytes, size);
     free(bytes);
     tlv_clear(&item);
     tlv_clear(&out);
   }
-  tlv_put(d, TAG_CONSTRUCTED_FLEET_LIST, joined, len, 1);
-  free(joined);
   tlv_clear(&data);
 }
 
