@@ -112,7 +112,7 @@ typedef struct { tlv_store *rows; size_t n, next; tlv_store total; int made; } c
 typedef struct ecr_ctx {
   tlv_store req, data, last;
   int link;
-  char linkName[128];
+  char linkName[128], cashRegisterId[64];
   unsigned port;
   int mode, status, known, interrupted, haveLast;
   uint32_t lastReturnCode;

@@ -257,7 +257,11 @@ static int add_to_list(ecr_ctx *ctx, unsigned list, unsigned item, const unsigne
 
 EXPORT int ecr_setCashRegisterId(ecr_ctx *ctx, const unsigned char *id, size_t len)
 {
-  return ctx ? ECR_OK : ECR_UNINITIALIZED;
+  if (!ctx) return ECR_UNINITIALIZED;
+  if ((!id && len) || len >= sizeof ctx->cashRegisterId) return ECR_ARGUMENT_INVALID;
+  memcpy(ctx->cashRegisterId, id, len);
+  ctx->cashRegisterId[len] = 0;
+  return ECR_OK;
 }
 
 EXPORT int ecr_setTransactionType(ecr_ctx *ctx, int type)
@@ -482,7 +486,8 @@ static int run(ecr_ctx *ctx)
     return ECR_FAIL;
   }
   if (!get_u(rq, TAG_TRANSACTION_TYPE, &type)) return ECR_DATA_MISSING;
-  log_line(cb.busLog, "link %s:%u: request of %zu bytes", ctx->linkName, ctx->port, tlv_size(rq));
+  log_line(cb.busLog, "link %s:%u, cash register %s: request of %zu bytes", ctx->linkName, ctx->port,
+           ctx->cashRegisterId, tlv_size(rq));
   log_line(cb.devLog, "Transaction of type %llu started", type);
   set_status(ctx, STATUS_IN_PROGRESS);
   if (type == TRANS_RECONCILE) return reconcile(ctx);
