@@ -112,9 +112,10 @@ static void money(tlv_store *d, unsigned tag, char *out)
   const char *amount = get_s(d, tag);
   unsigned long long code = 985;
   get_u(d, TAG_TRANSACTION_CURRENCY, &code);
+  const currency *c = tag == TAG_AMOUNT_IN_TERMINAL_CURRENCY ? NULL : currency_by_code((int)code);
   format_amount(amount ? strtoll(amount, NULL, 10) : 0, out);
-  strcat(out, " ");
-  strcat(out, tag == TAG_AMOUNT_IN_TERMINAL_CURRENCY || !currency_by_code((int)code) ? "PLN" : currency_by_code((int)code)->label);
+  strcat(out, c ? " " : " PLN");
+  if (c) strcat(out, c->label);
 }
 
 static const char *or_empty(const char *s)

@@ -29,6 +29,7 @@ int tlv_next(const unsigned char *buf, size_t len, size_t *pos, unsigned *tag,
 size_t tlv_encode(unsigned tag, const unsigned char *val, size_t len, unsigned char *out);
 size_t tlv_size(tlv_store *st);
 tlv_result tlv_write(tlv_store *st, unsigned char *out, size_t *len);
+unsigned char *tlv_bytes(tlv_store *st, size_t *len);
 tlv_result tlv_parse(tlv_store *st, const unsigned char *buf, size_t len, int force);
 
 

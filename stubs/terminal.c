@@ -110,9 +110,8 @@ static char *hex(const unsigned char *bytes, size_t len)
 
 static void log_tlv(const char *what, tlv_store *st)
 {
-  size_t len = tlv_size(st);
-  unsigned char *bytes = malloc(len + 1);
-  tlv_write(st, bytes, &len);
+  size_t len;
+  unsigned char *bytes = tlv_bytes(st, &len);
   char *text = hex(bytes, len);
   log_line(cb.commLog, "%s %s", what, text);
   free(text);
@@ -361,9 +360,8 @@ void copy_store(tlv_store *dst, tlv_store *src)
 /* Puts a store's TLV bytes as the value of tag. */
 static void put_store(tlv_store *dst, unsigned tag, tlv_store *src)
 {
-  size_t len = tlv_size(src);
-  unsigned char *bytes = malloc(len + 1);
-  tlv_write(src, bytes, &len);
+  size_t len;
+  unsigned char *bytes = tlv_bytes(src, &len);
   tlv_put(dst, tag, bytes, len, 1);
   free(bytes);
 }
@@ -418,9 +416,8 @@ static void put_fleet(tlv_store *d, tlv_item *list, const application *a, const 
       if (!strcmp(fleetProducts[i][0], code)) name = fleetProducts[i][1];
     put_u(&out, TAG_FLEET_FLAGS, name != NULL);
     if (name) put_s(&out, TAG_FLEET_PRODUCT_NAMES, name);
-    size_t size = tlv_size(&out);
-    unsigned char *bytes = malloc(size);
-    tlv_write(&out, bytes, &size);
+    size_t size;
+    unsigned char *bytes = tlv_bytes(&out, &size);
     append(d, TAG_CONSTRUCTED_FLEET_LIST, TAG_CONSTRUCTED_FLEET_ITEM, bytes, size);
     free(bytes);
     tlv_clear(&item);

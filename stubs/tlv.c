@@ -107,6 +107,15 @@ tlv_result tlv_write(tlv_store *st, unsigned char *out, size_t *len)
   return TLV_OK;
 }
 
+/* The store's TLV bytes in a new buffer (the caller frees it). */
+unsigned char *tlv_bytes(tlv_store *st, size_t *len)
+{
+  *len = tlv_size(st);
+  unsigned char *bytes = malloc(*len + 1);
+  tlv_write(st, bytes, len);
+  return bytes;
+}
+
 /* Parses a whole buffer and adds (force 0) or overwrites (force 1) its tags. */
 tlv_result tlv_parse(tlv_store *st, const unsigned char *buf, size_t len, int force)
 {
