@@ -94,7 +94,7 @@ namespace EcrLibrary
         /// </summary>
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         private delegate bool InnerSelectionRequest(
-            [In, MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPArray, SizeParamIndex = 1)]
+            [In, MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.SysInt, SizeParamIndex = 1)]
             IntPtr[] choices,
             uint choicesNum, out uint userChoice,
             [MarshalAs(UnmanagedType.CustomMarshaler,
@@ -222,8 +222,8 @@ namespace EcrLibrary
 
         /// <summary>
         /// Decodes every choice pointer from Windows-1250 and forwards the strings to the
-        /// registered handler. If no handler has been set, selectionRequest is null and the call
-        /// throws.
+        /// registered handler. If no handler has been set, the first choice is taken, as the
+        /// terminal does when it asks no one.
         /// </summary>
         private static bool innerSelectionRequest([In] IntPtr[] choices, uint choicesNum, out uint userChoice, string text)
         {
@@ -235,7 +235,8 @@ namespace EcrLibrary
                 ICustomMarshaler marshaler = Win1250Marshaler.GetInstance(string.Empty);
                 strChoices[i] = (string)marshaler.MarshalNativeToManaged(choices[i]);
             }
-            return selectionRequest(strChoices, choicesNum, out userChoice, text);
+            userChoice = 0;
+            return selectionRequest == null || selectionRequest(strChoices, choicesNum, out userChoice, text);
         }
 
         /// <summary>

@@ -133,6 +133,10 @@ namespace EcrLibrary.Tests
             Assert.Contains("pin:Wprowadź PIN i zatwierdź", calls);
             Assert.False(Called("signature"));
             Assert.False(Out<bool>(EcrLib.readIfTerminalMadePrinout));
+
+            Callbacks.cb_setSelectionRequest(null);
+            Accepted(TRANS_SALE, "700");
+            Assert.Equal("VISA", Read(EcrLib.readTransactionCardsetName));
         }
 
         [Fact]
