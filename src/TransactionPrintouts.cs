@@ -56,7 +56,7 @@ namespace EcrLibrary
             Marshal.Copy(buffer, 0, ptr, buffer.Length);
 
             // Null terminate. 
-            Marshal.WriteByte(ptr + (int)buffer.Length, 0);
+            Marshal.WriteByte(ptr + buffer.Length, 0);
             return ptr;
         }
 
@@ -71,14 +71,12 @@ namespace EcrLibrary
             byte* termPos = (byte*)pNativeData.ToPointer();
             for (; *termPos != 0; termPos += 1) ;
 
-            // The byte distance between the pointers is the string length; the division by 1 has
-            // no effect.
-            int length = (int)((long)termPos - pNativeData.ToInt64()) / 1;
+            // The byte distance between the pointers is the string length.
+            int length = (int)((long)termPos - pNativeData.ToInt64());
             byte[] buffer = new byte[length];
             Marshal.Copy(pNativeData, buffer, 0, length);
 
-            string result = Encoding.GetEncoding(1250).GetString(buffer);
-            return result;
+            return Encoding.GetEncoding(1250).GetString(buffer);
         }
 
         /// <summary>
