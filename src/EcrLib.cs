@@ -535,8 +535,7 @@ namespace EcrLibrary
 
     public static ecr_status readCurrencyExponent(StringBuilder exponent)
     {
-      // The local exists only for the out argument. Its initial value is overwritten by the call.
-      Char tmpExponent = new Char();
+      Char tmpExponent;
       ecr_status result = ecr_readCurrencyExponent(ecrCtx, out tmpExponent);
       // The character is appended whatever the status, so on failure the caller's builder still
       // gains a character. Check the returned status before using it.
@@ -789,15 +788,12 @@ namespace EcrLibrary
       return result;
     }
 
-    /// <summary>
-    /// The out parameter is named tid but receives the merchant ID.
-    /// </summary>
-    public static ecr_status readMerchantId(out string tid)
+    public static ecr_status readMerchantId(out string mid)
     {
       byte[] tmpBuffer = new byte[64];
       UIntPtr tmpBufferLen = (UIntPtr)tmpBuffer.Length;
       ecr_status result = ecr_readMerchantId(ecrCtx, tmpBuffer, ref tmpBufferLen);
-      tid = Encoding.GetEncoding(1250).GetString(tmpBuffer, 0, (Int32)(UInt32)tmpBufferLen);
+      mid = Encoding.GetEncoding(1250).GetString(tmpBuffer, 0, (Int32)(UInt32)tmpBufferLen);
       return result;
     }
 
@@ -1004,9 +1000,6 @@ namespace EcrLibrary
 
     public static ecr_status cmdExchange(byte[] request, UInt32 requestSize, byte[] response, out UInt32 responseSize)
     {
-      // This value is only a placeholder that satisfies the out assignment. It is replaced after
-      // the native call.
-      responseSize = (UInt32)response.Length;
       UIntPtr tmpresponseSize = (UIntPtr)response.Length;
       // Only the first requestSize bytes of the array are sent.
       ecr_status result = ecr_cmdExchange(ecrCtx, request, (UIntPtr)requestSize, response, ref tmpresponseSize);
